@@ -45,7 +45,7 @@ namespace SelreVik.Silverlight
         /// <returns></returns>
         internal static string ReplaceToJsonValue(string source)
         {
-            return source.Replace(",", "_x002C_").Replace("'", "_x0027_");
+            return source.Replace(",", "_x002C_").Replace("'", "_x0027_").Replace("\"", "_x0022_");
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace SelreVik.Silverlight
         /// <returns></returns>
         internal static string ReplaceFromJsonValue(string json)
         {
-            return json.Replace("_x002C_", ",").Replace("_x0027_", "'");
+            return json.Replace("_x002C_", ",").Replace("_x0027_", "'").Replace("_x0022_", "\"");
         }
     }
 
@@ -185,8 +185,11 @@ namespace SelreVik.Silverlight
                         else
                         {
                             // Each pair is converted inside its own try, so one value that cannot
-                            // convert is skipped and the remaining properties are still set.
-                            p1.SetValue(_entity1, Convert.ChangeType(v1, System.Type.GetType(p1.PropertyType.FullName), System.Globalization.CultureInfo.CurrentCulture), null);
+                            // convert is skipped and the remaining properties are still set. The
+                            // type's own converter also reads nullable, enum and Guid values; a type
+                            // with none from string, such as object, still goes through ChangeType.
+                            System.ComponentModel.TypeConverter c1 = System.ComponentModel.TypeDescriptor.GetConverter(p1.PropertyType);
+                            p1.SetValue(_entity1, c1.CanConvertFrom(typeof(string)) ? c1.ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, v1) : Convert.ChangeType(v1, p1.PropertyType, System.Globalization.CultureInfo.CurrentCulture), null);
                         }
                     }
                 }
@@ -216,7 +219,7 @@ namespace SelreVik.Silverlight
                 {
                     if (objValArr[i] != null && objValArr[i].GetType().FullName == "System.Byte[]") //为byte[]
                     {
-                        // Keys escape ',', ':' and '\'' and values escape ',' and '\'', so the
+                        // Keys escape ',', ':' and '\'' and values escape ',', '\'' and '"', so the
                         // plain ',' between pairs and the quotes around each part stay
                         // unambiguous; e.g. "a,b" is written as 'a_x002C_b'.
                         strReturn.Append("'" + Common.ReplaceToJsonKey(strColArr[i]) + "':'" + Common.ReplaceToJsonValue(Convert.ToBase64String((byte[])objValArr[i])) + "',");//使用Base64String作为编码
@@ -251,8 +254,9 @@ namespace SelreVik.Silverlight
 
             Type t1 = _entity.GetType();
 
-            // Double quotes become single quotes so input quoted either way is handled the same;
-            // outer brackets, braces, spaces and line breaks are trimmed first.
+            // Double quotes become single quotes so input quoted either way is handled the same
+            // (ToJSON writes '"' in values as _x0022_, so those are kept); outer brackets, braces,
+            // spaces and line breaks are trimmed first.
             string strHandle = entityJson.Trim(new char[] { ' ', '\r', '\n', '[', ']', '{', '}' }).Replace("\"", "'");
 
             // Splitting on ',' relies on every ',' inside keys and values having been escaped as
@@ -290,7 +294,8 @@ namespace SelreVik.Silverlight
                         }
                         else
                         {
-                            p1.SetValue(_entity1, Convert.ChangeType(v1, System.Type.GetType(p1.PropertyType.FullName), System.Globalization.CultureInfo.CurrentCulture), null);
+                            System.ComponentModel.TypeConverter c1 = System.ComponentModel.TypeDescriptor.GetConverter(p1.PropertyType);
+                            p1.SetValue(_entity1, c1.CanConvertFrom(typeof(string)) ? c1.ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, v1) : Convert.ChangeType(v1, p1.PropertyType, System.Globalization.CultureInfo.CurrentCulture), null);
                         }
                     }
                 }

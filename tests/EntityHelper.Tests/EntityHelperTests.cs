@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using SelreVik.Silverlight;
 using Xunit;
@@ -10,6 +11,15 @@ namespace EntityHelper.Tests
         public int Count { get; set; }
         public double Price { get; set; }
         public byte[] Data { get; set; }
+    }
+
+    public enum Size { Small, Large }
+
+    public class Order
+    {
+        public int? Count { get; set; }
+        public Size Size { get; set; }
+        public Guid Id { get; set; }
     }
 
     public class EntityHelperTests
@@ -91,7 +101,7 @@ namespace EntityHelper.Tests
         [Fact]
         public void SpecialValues_RoundTripExactly()
         {
-            Item source = new Item { Name = "a,b'c: d", Price = 0.1 + 0.2, Data = new byte[] { 0, 255, 62, 63 } };
+            Item source = new Item { Name = "\"a,b'c: d\"", Price = 0.1 + 0.2, Data = new byte[] { 0, 255, 62, 63 } };
             Item fromString = new EntityHelper<Item>(source, new Item()).FromEntityString(new EntityHelper<Item>(source).ToEntityString());
             Item fromJson = new EntityHelper<Item>(source, new Item()).FromJSON(new EntityHelper<Item>(source).ToJSON());
             foreach (Item item in new[] { fromString, fromJson })
@@ -99,6 +109,16 @@ namespace EntityHelper.Tests
                 Assert.Equal(source.Name, item.Name);
                 Assert.Equal(source.Price, item.Price);
                 Assert.Equal(source.Data, item.Data);
+            }
+
+            Order order = new Order { Count = 5, Size = Size.Large, Id = Guid.NewGuid() };
+            Order orderFromString = new EntityHelper<Order>(order, new Order()).FromEntityString(new EntityHelper<Order>(order).ToEntityString());
+            Order orderFromJson = new EntityHelper<Order>(order, new Order()).FromJSON(new EntityHelper<Order>(order).ToJSON());
+            foreach (Order item in new[] { orderFromString, orderFromJson })
+            {
+                Assert.Equal(order.Count, item.Count);
+                Assert.Equal(order.Size, item.Size);
+                Assert.Equal(order.Id, item.Id);
             }
         }
     }
