@@ -176,7 +176,7 @@ namespace SelreVik.Silverlight
                         {
                             // Base64 is the same encoding ToEntityString uses for byte[], so a
                             // byte array round-trips unchanged.
-                            p1.SetValue(_entity1, Convert.ChangeType(Convert.FromBase64String(v1), System.Type.GetType("System.Byte[]"), System.Globalization.CultureInfo.CurrentCulture), null);
+                            p1.SetValue(_entity1, Convert.FromBase64String(v1), null);
                         }
                         else if (p1.PropertyType.FullName == "System.Double")//为Double数值
                         {
@@ -286,7 +286,7 @@ namespace SelreVik.Silverlight
                     {
                         if (p1.PropertyType.FullName == "System.Byte[]") //为byte[]
                         {
-                            p1.SetValue(_entity1, Convert.ChangeType(Convert.FromBase64String(v1), System.Type.GetType("System.Byte[]"), System.Globalization.CultureInfo.CurrentCulture), null);//使用Base64String方式解码
+                            p1.SetValue(_entity1, Convert.FromBase64String(v1), null);//使用Base64String方式解码
                         }
                         else if (p1.PropertyType.FullName == "System.Double")//为Double数值
                         {
