@@ -103,7 +103,6 @@ namespace SelreVik.Silverlight
         {
             if (_entity != null)
             {
-                string strTableName = GetTableName();
                 string[] strColArr = GetColumnsName();
                 object[] objValArr = GetColumnsAllValue();
                 StringBuilder strReturn = new StringBuilder(strColArr.Length);
@@ -211,7 +210,6 @@ namespace SelreVik.Silverlight
         {
             if (_entity != null)
             {
-                string strTableName = GetTableName();
                 string[] strColArr = GetColumnsName();
                 object[] objValArr = GetColumnsAllValue();
                 StringBuilder strReturn = new StringBuilder(strColArr.Length);
