@@ -73,7 +73,7 @@ namespace SelreVik.Silverlight
         /// <summary>
         /// 结果返回的实例对象
         /// </summary>
-        Entity _entity1;
+        Entity _resultEntity;
 
         /// <summary>
         /// 辅助器构造函数
@@ -91,7 +91,7 @@ namespace SelreVik.Silverlight
         public EntityHelper(Entity entity, Entity entity1)
         {
             _entity = entity;
-            _entity1 = entity1;
+            _resultEntity = entity1;
         }
 
         #region Goto ToEntityString()
@@ -144,8 +144,9 @@ namespace SelreVik.Silverlight
                 return null;
             }
 
-            // Types come from _entity while values are written into _entity1, so the two-argument
-            // constructor must be used; with the one-argument constructor _entity1 is null.
+            // Types come from _entity while values are written into _resultEntity, so the
+            // two-argument constructor must be used; with the one-argument constructor
+            // _resultEntity is null.
             Type t1 = _entity.GetType();
             // Empty pieces are dropped, so "A:1┋┋B:2" reads the same as "A:1┋B:2".
             string[] arr1 = entityString.Split(new char[] { '┋' }, StringSplitOptions.RemoveEmptyEntries);
@@ -175,11 +176,11 @@ namespace SelreVik.Silverlight
                         {
                             // Base64 is the same encoding ToEntityString uses for byte[], so a
                             // byte array round-trips unchanged.
-                            p1.SetValue(_entity1, Convert.FromBase64String(v1), null);
+                            p1.SetValue(_resultEntity, Convert.FromBase64String(v1), null);
                         }
                         else if (p1.PropertyType.FullName == "System.Double")//为Double数值
                         {
-                            p1.SetValue(_entity1, Convert.ToDouble(v1), null);
+                            p1.SetValue(_resultEntity, Convert.ToDouble(v1), null);
                         }
                         else
                         {
@@ -188,7 +189,7 @@ namespace SelreVik.Silverlight
                             // type's own converter also reads nullable, enum and Guid values; a type
                             // with none from string, such as object, still goes through ChangeType.
                             System.ComponentModel.TypeConverter c1 = System.ComponentModel.TypeDescriptor.GetConverter(p1.PropertyType);
-                            p1.SetValue(_entity1, c1.CanConvertFrom(typeof(string)) ? c1.ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, v1) : Convert.ChangeType(v1, p1.PropertyType, System.Globalization.CultureInfo.CurrentCulture), null);
+                            p1.SetValue(_resultEntity, c1.CanConvertFrom(typeof(string)) ? c1.ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, v1) : Convert.ChangeType(v1, p1.PropertyType, System.Globalization.CultureInfo.CurrentCulture), null);
                         }
                     }
                 }
@@ -197,7 +198,7 @@ namespace SelreVik.Silverlight
                 }
             }
 
-            return _entity1;
+            return _resultEntity;
         }
         #endregion
 
@@ -284,16 +285,16 @@ namespace SelreVik.Silverlight
                     {
                         if (p1.PropertyType.FullName == "System.Byte[]") //为byte[]
                         {
-                            p1.SetValue(_entity1, Convert.FromBase64String(v1), null);//使用Base64String方式解码
+                            p1.SetValue(_resultEntity, Convert.FromBase64String(v1), null);//使用Base64String方式解码
                         }
                         else if (p1.PropertyType.FullName == "System.Double")//为Double数值
                         {
-                            p1.SetValue(_entity1, Convert.ToDouble(v1), null);
+                            p1.SetValue(_resultEntity, Convert.ToDouble(v1), null);
                         }
                         else
                         {
                             System.ComponentModel.TypeConverter c1 = System.ComponentModel.TypeDescriptor.GetConverter(p1.PropertyType);
-                            p1.SetValue(_entity1, c1.CanConvertFrom(typeof(string)) ? c1.ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, v1) : Convert.ChangeType(v1, p1.PropertyType, System.Globalization.CultureInfo.CurrentCulture), null);
+                            p1.SetValue(_resultEntity, c1.CanConvertFrom(typeof(string)) ? c1.ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, v1) : Convert.ChangeType(v1, p1.PropertyType, System.Globalization.CultureInfo.CurrentCulture), null);
                         }
                     }
                 }
@@ -302,7 +303,7 @@ namespace SelreVik.Silverlight
                 }
             }
 
-            return _entity1;
+            return _resultEntity;
         }
         #endregion
 
@@ -353,13 +354,13 @@ namespace SelreVik.Silverlight
 
             //预备数据空间
             int p1Len = p1.Length;
-            string[] p1Arr = GetColumnsName();
+            string[] strColArr = GetColumnsName();
             object[] objReturn = new object[p1Len];
             for (int i = 0; i < p1.Length; i++)
             {
                 // Each value is looked up by name from GetColumnsName, which was taken from the
                 // same GetProperties list, so both arrays have the same length.
-                PropertyInfo p2 = t1.GetProperty(p1Arr[i]);
+                PropertyInfo p2 = t1.GetProperty(strColArr[i]);
                 objReturn[i] = p2.GetValue(_entity, null);
             }
             return objReturn;
